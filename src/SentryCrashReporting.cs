@@ -116,7 +116,8 @@ namespace SentryCrashReportingHelper
 
         public bool IsSentryFlagDisabled()
         {
-            bool value = false;
+            // The third-party data disable policy turns reporting off, whatever the flag says.
+            bool value = registryServices.IsRegistryFlagSet(disableThirdPartyRegPath, disableThirdPartyKey);
 
             if (!value)
             {

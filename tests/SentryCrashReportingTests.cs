@@ -51,9 +51,10 @@ namespace SentryCrashReportingHelper.Tests
         }
 
         // Starts reporting as a host program does, with the stand-ins fed through their settings.
-        private SentryCrashReporting Init(string branch = "feature/x", string appVersion = "1.0.0", string enabled = "true")
+        private SentryCrashReporting Init(string branch = "feature/x", string appVersion = "1.0.0", string enabled = "true", string disableSend = null)
         {
             Environment.SetEnvironmentVariable("SENTRY_CRASH_REPORTING_ENABLED", enabled);
+            Environment.SetEnvironmentVariable("DisableSend", disableSend);
             Environment.SetEnvironmentVariable("CWA_APP_VERSION", appVersion);
             Environment.SetEnvironmentVariable("CWA_INSTALLER_VERSION", "2.3.0");
             Environment.SetEnvironmentVariable("CWA_BRANCH", branch);
@@ -82,11 +83,13 @@ namespace SentryCrashReportingHelper.Tests
             Assert.Contains("\"user\":{\"id\":\"c-1\"}", sent);
         }
 
-        [Fact]
-        public void UnsetFlagStartsNoSdk()
+        [Theory]
+        [InlineData(null, null)]
+        [InlineData("true", "1")]
+        public void UnsetFlagOrDisablePolicyStartsNoSdk(string enabled, string disableSend)
         {
             SentrySdk.Close();
-            Assert.True(Init(enabled: null).IsSentryFlagDisabled());
+            Assert.True(Init(enabled: enabled, disableSend: disableSend).IsSentryFlagDisabled());
             SentryCrashReporting.CaptureMessage("disabled");
             Assert.Equal("", Sent());
         }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's UtilityDotNet library. The real one reads the installed client's data
-// from the Windows registry; this one reads the CWA_* environment variables of this machine.
+// from the Windows registry; this one reads the CWA_* and DisableSend environment variables of this machine.
 using System;
 
 namespace UtilityDotNet
@@ -30,5 +30,10 @@ namespace UtilityDotNet
 
     public class RegistryServices
     {
+        // True when the value named by key is 1; here the value is the environment variable of that name.
+        public bool IsRegistryFlagSet(string path, string key)
+        {
+            return Environment.GetEnvironmentVariable(key) == "1";
+        }
     }
 }
